@@ -108,20 +108,29 @@ namespace BelleLix.Views
         {
             if (e.Button == WMMouseButtons.Left)
             {
-                // Undoes the Hide and the taskbar removal done in Window_Closing.
-                ShowInTaskbar = true;
-
-                if (!IsVisible)
-                {
-                    Show();
-                }
-                if (WindowState == WindowState.Minimized)
-                {
-                    WindowState = WindowState.Normal;
-                }
-
-                Activate();
+                Restore();
             }
+        }
+
+        /// <summary>
+        /// Brings the window forward from the tray or the taskbar; also run when the client is
+        /// started a second time.
+        /// </summary>
+        public void Restore()
+        {
+            // Undoes the Hide and the taskbar removal done in Window_Closing.
+            ShowInTaskbar = true;
+
+            if (!IsVisible)
+            {
+                Show();
+            }
+            if (WindowState == WindowState.Minimized)
+            {
+                WindowState = WindowState.Normal;
+            }
+
+            Activate();
         }
 
         private void SettingsMenuItem_Click(object? sender, EventArgs e)
