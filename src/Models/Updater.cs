@@ -57,8 +57,7 @@ namespace BelleLix.Models
                     return true;
                 }
             }
-            catch (Exception e) when (e is HttpRequestException or JsonException or UriFormatException
-                                          or TaskCanceledException or NotSupportedException)
+            catch (Exception e) when (e is HttpRequestException or JsonException or TaskCanceledException)
             {
             }
             return false;
