@@ -61,6 +61,22 @@ namespace BelleLix.Tests
             _listener.Close();
         }
 
+        private static async Task<List<UpdaterState>> DownloadRecordingStatesAsync()
+        {
+            List<UpdaterState> states = [];
+            EventHandler<UpdaterState> onState = (_, state) => states.Add(state);
+            Updater.StateChanged += onState;
+            try
+            {
+                await Updater.DownloadAsync();
+            }
+            finally
+            {
+                Updater.StateChanged -= onState;
+            }
+            return states;
+        }
+
         [Fact]
         public async Task NewerVersionIsDownloaded_WithProgressTo100()
         {
@@ -69,22 +85,17 @@ namespace BelleLix.Tests
 
             TaskCompletionSource reached100 = new();
             EventHandler<int> onProgress = (_, percent) => { if (percent == 100) reached100.TrySetResult(); };
-            List<UpdaterState> states = [];
-            EventHandler<UpdaterState> onState = (_, state) => states.Add(state);
             Updater.PercentageProgress.ProgressChanged += onProgress;
-            Updater.StateChanged += onState;
             try
             {
-                await Updater.DownloadAsync();
+                Assert.Equal([UpdaterState.Downloaded], await DownloadRecordingStatesAsync());
                 await reached100.Task.WaitAsync(TimeSpan.FromSeconds(10));
             }
             finally
             {
                 Updater.PercentageProgress.ProgressChanged -= onProgress;
-                Updater.StateChanged -= onState;
             }
 
-            Assert.Equal([UpdaterState.Downloaded], states);
             Assert.Equal(_files["/BelleLixSetup.cmd"], File.ReadAllBytes(Updater.InstallerPath!));
         }
 
@@ -94,19 +105,7 @@ namespace BelleLix.Tests
             _files["/update.json"] = Encoding.UTF8.GetBytes("""{"version": "9.0", "installer": "missing.exe"}""");
             Assert.True(await Updater.CheckForUpdateAsync());
 
-            List<UpdaterState> states = [];
-            EventHandler<UpdaterState> onState = (_, state) => states.Add(state);
-            Updater.StateChanged += onState;
-            try
-            {
-                await Updater.DownloadAsync();
-            }
-            finally
-            {
-                Updater.StateChanged -= onState;
-            }
-
-            Assert.Equal([UpdaterState.DownloadError], states);
+            Assert.Equal([UpdaterState.DownloadError], await DownloadRecordingStatesAsync());
         }
 
         [Fact]
