@@ -168,8 +168,10 @@ namespace BelleLix.Views
 
         private void QuitMenuItem_Click(object? sender, EventArgs e)
         {
-            // Geometry is saved only on Quit, since closing the window just hides it.
-            Config.SaveGeometry(Top, Left, Width, Height);
+            // Geometry is saved only on Quit, since closing the window just hides it. A minimized or
+            // maximized window saves the place and size it is restored to.
+            var bounds = WindowState == WindowState.Normal ? new Rect(Left, Top, Width, Height) : RestoreBounds;
+            Config.SaveGeometry(bounds.Top, bounds.Left, bounds.Width, bounds.Height);
             Application.Current.Shutdown();
         }
 
