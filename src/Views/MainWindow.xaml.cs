@@ -309,10 +309,12 @@ namespace BelleLix.Views
             }
             else
             {
-                // Only disconnection and unresolved host names offer a retry; every other failure
-                // leads to the quit screen.
+                // Only disconnection and unresolved host names offer a retry; a cancelled navigation,
+                // superseded by another, leaves the state to that one; every other failure leads to
+                // the quit screen.
                 _vm.State = e.WebErrorStatus switch
                 {
+                    CoreWebView2WebErrorStatus.OperationCanceled => _vm.State,
                     CoreWebView2WebErrorStatus.Disconnected or CoreWebView2WebErrorStatus.HostNameNotResolved =>
                         MainWindowState.NoConnectionError,
                     _ => MainWindowState.ServiceError,
