@@ -13,12 +13,12 @@ using BelleLix.DataTypes.Enums;
 using BelleLix.Models;
 using BelleLix.Resources;
 using BelleLix.ViewModels;
-using WMContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
-using WMIcon = System.Drawing.Icon;
-using WMMouseButtons = System.Windows.Forms.MouseButtons;
-using WMMouseEventArgs = System.Windows.Forms.MouseEventArgs;
-using WMNotifyIcon = System.Windows.Forms.NotifyIcon;
-using WMToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
+using WFContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
+using WFIcon = System.Drawing.Icon;
+using WFMouseButtons = System.Windows.Forms.MouseButtons;
+using WFMouseEventArgs = System.Windows.Forms.MouseEventArgs;
+using WFNotifyIcon = System.Windows.Forms.NotifyIcon;
+using WFToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 
 namespace BelleLix.Views
 {
@@ -78,16 +78,16 @@ namespace BelleLix.Views
 
         private void InitializeTrayIcon()
         {
-            var settingsItem = new WMToolStripMenuItem(Strings.Settings, null, SettingsMenuItem_Click);
-            var aboutItem = new WMToolStripMenuItem(Strings.About, null, AboutMenuItem_Click);
-            var quitItem = new WMToolStripMenuItem(Strings.Quit, null, QuitMenuItem_Click);
-            var trayContextMenu = new WMContextMenuStrip();
+            var settingsItem = new WFToolStripMenuItem(Strings.Settings, null, SettingsMenuItem_Click);
+            var aboutItem = new WFToolStripMenuItem(Strings.About, null, AboutMenuItem_Click);
+            var quitItem = new WFToolStripMenuItem(Strings.Quit, null, QuitMenuItem_Click);
+            var trayContextMenu = new WFContextMenuStrip();
             trayContextMenu.Items.AddRange([settingsItem, aboutItem, quitItem]);
 
-            var ni = new WMNotifyIcon
+            var ni = new WFNotifyIcon
             {
                 Text = Strings.PSDClient,
-                Icon = WMIcon.ExtractAssociatedIcon(Assembly.GetEntryAssembly()!.Location)!,
+                Icon = WFIcon.ExtractAssociatedIcon(Assembly.GetEntryAssembly()!.Location)!,
                 Visible = true,
                 ContextMenuStrip = trayContextMenu,
             };
@@ -104,9 +104,9 @@ namespace BelleLix.Views
             };
         }
 
-        private void TrayIcon_MouseClick(object? sender, WMMouseEventArgs e)
+        private void TrayIcon_MouseClick(object? sender, WFMouseEventArgs e)
         {
-            if (e.Button == WMMouseButtons.Left)
+            if (e.Button == WFMouseButtons.Left)
             {
                 Restore();
             }
