@@ -84,19 +84,19 @@ namespace BelleLix.Views
             var trayContextMenu = new WFContextMenuStrip();
             trayContextMenu.Items.AddRange([settingsItem, aboutItem, quitItem]);
 
-            var ni = new WFNotifyIcon
+            var trayIcon = new WFNotifyIcon
             {
                 Text = Strings.PSDClient,
                 Icon = WFIcon.ExtractAssociatedIcon(Assembly.GetEntryAssembly()!.Location)!,
                 Visible = true,
                 ContextMenuStrip = trayContextMenu,
             };
-            ni.MouseClick += TrayIcon_MouseClick;
+            trayIcon.MouseClick += TrayIcon_MouseClick;
             // The tray icon and menu outlive this window, so they are disposed only on application
             // exit.
             Application.Current.Exit += (_, _) =>
             {
-                ni.Dispose();
+                trayIcon.Dispose();
                 trayContextMenu.Dispose();
                 quitItem.Dispose();
                 aboutItem.Dispose();
