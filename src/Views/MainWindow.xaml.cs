@@ -72,7 +72,7 @@ namespace BelleLix.Views
             _clipboardTimer.Tick += (_, _) =>
             {
                 _clipboardTimer.Stop();
-                System.Windows.Clipboard.Clear();
+                Clipboard.Clear();
             };
         }
 
