@@ -1,4 +1,5 @@
 using System.Windows;
+using BelleLix.DataTypes.Enums;
 using BelleLix.Models;
 using BelleLix.Resources;
 using BelleLix.ViewModels;
@@ -27,11 +28,11 @@ namespace BelleLix.Views
             await Updater.DownloadAsync();
         }
 
-        private void Updater_StateChanged(object sender, DataTypes.Enums.UpdaterState e)
+        private void Updater_StateChanged(object sender, UpdaterState e)
         {
             switch (e)
             {
-                case DataTypes.Enums.UpdaterState.Downloaded:
+                case UpdaterState.Downloaded:
                     {
                         var choice = MessageBox.Show(
                             string.Format(Strings.UpdateDownloaded, Updater.UpdateInfo!.Version)
@@ -48,7 +49,7 @@ namespace BelleLix.Views
                         DialogResult = DialogResult ?? true;
                         break;
                     }
-                case DataTypes.Enums.UpdaterState.DownloadError:
+                case UpdaterState.DownloadError:
                     MessageBox.Show(
                         Strings.UpdateServerDownloadError,
                         Strings.UnexpectedError,
