@@ -87,7 +87,7 @@ namespace BelleLix.Views
             var trayIcon = new WFNotifyIcon
             {
                 Text = Strings.PSDClient,
-                Icon = WFIcon.ExtractAssociatedIcon(Assembly.GetEntryAssembly()!.Location)!,
+                Icon = WFIcon.ExtractAssociatedIcon(Assembly.GetEntryAssembly()!.Location),
                 Visible = true,
                 ContextMenuStrip = trayContextMenu,
             };
@@ -202,7 +202,7 @@ namespace BelleLix.Views
 
             // Both views share one environment and so the same user data folder and session.
             var environment = await CoreWebView2Environment.CreateAsync(
-                browserExecutableFolder: null!,
+                browserExecutableFolder: null,
                 userDataFolder: Config.UserDataApplicationDirectory,
                 options: options);
 
